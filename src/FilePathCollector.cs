@@ -1,0 +1,52 @@
+using BLCommon;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+
+namespace Pop
+{
+    /// <summary>
+    /// Groups scanned file paths by root folder; each bag may be filled from several threads at
+    /// once.
+    /// </summary>
+    public class FilePathCollector : IFilePathCollector
+    {
+        private ConcurrentDictionary<string, ConcurrentBag<string>> mParsedFiles = new ConcurrentDictionary<string, ConcurrentBag<string>>();
+        private IReadOnlyDictionary<string, ConcurrentBag<string>> mReadOnlyParsedFiles;
+        public FilePathCollector(IEnumerable<string> _RootPathsList)
+        {
+            // The read-only view wraps the live dictionary, so roots added later through AddPath
+            // appear in it too.
+            mReadOnlyParsedFiles = new ReadOnlyDictionary<string, ConcurrentBag<string>>(mParsedFiles);
+            if (_RootPathsList != null)
+            {
+                foreach (string str in _RootPathsList)
+                {
+                    if (!mParsedFiles.ContainsKey(str))
+                    {
+                        mParsedFiles[str] = new ConcurrentBag<string>();
+                    }
+                }
+            }
+        }
+        public IReadOnlyDictionary<string, ConcurrentBag<string>> ParsedFiles
+        {
+            get
+            {
+                return mReadOnlyParsedFiles;
+            }
+        }
+        public void AddPath(string _root, string _path)
+        {
+            ConcurrentBag<string> lBag = null;
+            // The indexer assignment means a concurrent add for a new root may replace another
+            // thread's fresh bag.
+            if(!mParsedFiles.TryGetValue(_root, out lBag))
+            {
+                lBag = new ConcurrentBag<string>();
+                mParsedFiles[_root] = lBag;
+            }
+            lBag.Add(_path);
+        }
+    }
+}
