@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using Usuals.EventTools;
-using DM = DataModel;
+using DM;
 using BLCommon;
 
 namespace Pop
@@ -161,7 +161,7 @@ namespace Pop
       IDicomPopulatorFactory populatorFactory = new DicomPopulatorFactory();
       DM.IDataFactory dataFactory = new DM.DataFactory();
 
-      DicomPopulatorRoot populatorRoot = new DicomPopulatorRoot(DataModel, dataFactory , populatorFactory, ObjectMap,DataBaseBL);
+      DicomPopulatorRoot populatorRoot = new DicomPopulatorRoot(DataModel, dataFactory , populatorFactory, ObjectMap,DataBaseBL, null);
       // At least two workers even on a single-core machine.
       int parallelism = Math.Max(Environment.ProcessorCount, 2);
       PopulatorError error = populatorRoot.ProcessParallel(dataSourceList.DataSources(), null, objectFactory, parallelism, Action, CancellationToken);

@@ -1,7 +1,7 @@
 using System.IO;
 using System.Linq;
 using BLCommon;
-using DM = DataModel;
+using DM;
 using System;
 
 

@@ -1,6 +1,6 @@
 using System;
 using System.IO;
-using DM = DataModel;
+using DM;
 
 namespace Pop
 {

@@ -1,4 +1,4 @@
-using DM = DataModel;
+using DM;
 
 namespace Pop
 {

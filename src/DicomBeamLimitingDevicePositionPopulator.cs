@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using DM = DataModel;
+using DM;
 
 namespace Pop
 {

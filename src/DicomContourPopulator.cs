@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using DM = DataModel;
+using DM;
 using BaseMath;
 using MathNet.Spatial.Euclidean;
 using System.Linq;

@@ -1,5 +1,5 @@
 namespace Pop {
-  using BL_Common;
+  using BLCommon;
   using DM;
   using MathNet.Spatial.Euclidean;
   using System;
@@ -99,7 +99,7 @@ namespace Pop {
         // Unit vectors are built only for non-zero input, because a zero vector cannot be
         // normalised. A zero row or column leaves the earlier orientation value in place.
         if (image_orientation_row.Length > 0) {
-          result.OrientationRow = new UnitVector3D(x0, y0, z0);
+          result.OrientationRow = UnitVector3D.Create(x0, y0, z0);
         }
 
         double x1 = _object.Get<double>(TagType.ImageOrientationPatient, 3);
@@ -108,7 +108,7 @@ namespace Pop {
         var image_orientation_column = new Vector3D(x1, y1, z1);
 
         if (image_orientation_column.Length > 0) {
-          result.OrientationColumn = new UnitVector3D(x1, y1, z1);
+          result.OrientationColumn = UnitVector3D.Create(x1, y1, z1);
         }
       }
 
@@ -214,7 +214,7 @@ namespace Pop {
       }
 
       foreach (var offset in _offsets) {
-        if (_offsets.ElementAt(0) == _position.Z && _orientation_row == new UnitVector3D(1, 0, 0) && _orientation_column == new UnitVector3D(0, 1, 0)) {
+        if (_offsets.ElementAt(0) == _position.Z && _orientation_row == UnitVector3D.Create(1, 0, 0) && _orientation_column == UnitVector3D.Create(0, 1, 0)) {
           var orientation = _orientation_row.CrossProduct(_orientation_column);
           var plane = new Plane(_position, orientation);
           Point3D point = new Point3D(_position.X, _position.Y, offset);

@@ -1,5 +1,5 @@
 using System;
-using DM = BL.DataModel;
+using DM;
 using MathNet.Spatial.Euclidean;
 using System.Collections.ObjectModel;
 
@@ -90,7 +90,7 @@ namespace Pop
                 // missing orientation leaves the previous value in place.
                 if (vec.Length > 0)
                 {
-                    ret_value.OrientationRow = new UnitVector3D(x, y, z);
+                    ret_value.OrientationRow = UnitVector3D.Create(x, y, z);
                 }
                 double x_col = _object.Get<double>(TagType.ImageOrientationPatient, 3);
                 double y_col = _object.Get<double>(TagType.ImageOrientationPatient, 4);
@@ -98,7 +98,7 @@ namespace Pop
                 vec = new Vector3D(x_col, y_col, z_col);
                 if (vec.Length > 0)
                 {
-                    ret_value.OrientationColumn = new UnitVector3D(x_col, y_col, z_col);
+                    ret_value.OrientationColumn = UnitVector3D.Create(x_col, y_col, z_col);
                 }
             }
             ret_value.PixelSpacingRow = _object.Get<double>(TagType.PixelSpacing, 0);

@@ -1,5 +1,5 @@
 using System;
-using DM = BL.DataModel;
+using DM;
 
 namespace Pop
 {

@@ -53,7 +53,7 @@ namespace Pop
                 return FilePath.FullPath();
             }
         }
-        public BL.DataModel.FilePath FilePath { get; set; }
+        public DM.FilePath FilePath { get; set; }
         private FODicomObject()
         {
             mObjectType = ObjectType.UNINITIALIZED;
@@ -64,7 +64,7 @@ namespace Pop
             mObjectType = ObjectType.UNINITIALIZED;
             DicomDataset = _dataset;
             SourceType = _source_type;
-            FilePath = new BL.DataModel.FilePath(_root_source, _relative_source);
+            FilePath = new DM.FilePath(_root_source, _relative_source);
             // UID is read through Get, so the SOP Instance UID is always the first tag recorded.
             UID = Get<string>(TagType.SOPInstanceUID, 0);
         }
@@ -189,7 +189,7 @@ namespace Pop
             // Strips one trailing NUL that DICOM string padding may leave behind; values of other
             // types pass through unchanged.
             string str = _val as string;
-            if (str?.EndsWith("\0") == true)
+            if (str?.EndsWith('\0') == true)
             {
                 _val = (T)(object)str.Remove(str.Length - 1);
             }

@@ -1,4 +1,4 @@
-using BL.DataModel;
+using DM;
 using Dicom;
 using System;
 using System.IO;

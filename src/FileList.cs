@@ -1,4 +1,4 @@
-using BL.DataModel;
+using DM;
 using BLCommon;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,4 +1,4 @@
-using BL.DataModel;
+using DM;
 
 namespace Pop
 {

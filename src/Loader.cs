@@ -46,7 +46,7 @@ namespace Pop
         object_factory, threads, _action, _cancellation_token);
       // Errors are reported through _loading_informations rather than thrown, so a failed file
       // does not stop LoadingFinish.
-      _loading_informations.ProcessError(error_code, ErrorSource.Populator);
+      _loading_informations.ProcessError(error_code, ErrorSource.Import);
 
       _data_model.LoadingFinish();
     }

@@ -9,9 +9,21 @@ namespace Pop
     {
         IPlan Plan { get; }
     }
+    public interface IBeamLimitingDevicePopulator : IPopulator
+    {
+    }
+
+    public interface IBeamLimitingDevicePositionPopulator : IPopulator
+    {
+    }
+
     public interface IBeamPopulator : IPopulator
     {
         IPlan Plan { get; }
+    }
+
+    public interface IContourPopulator : IPopulator
+    {
     }
 
     interface IControlPointPopulator : IPopulator
@@ -146,6 +158,10 @@ namespace Pop
         System.Threading.EventWaitHandle ChangeSignal { get; }
     }
 
+    public interface IImagePopulator : IPopulator
+    {
+    }
+
     /// <summary>
     /// Common interface for knowledge-based loading of DICOM datasets into 
     /// data model objects.
@@ -270,6 +286,22 @@ namespace Pop
         /// Makes a new UID for an object of the given type.
         /// </summary>
         string GenerateUID(ObjectType _object_type);
+    }
+
+    interface IROIObservationPopulator : IPopulator
+    {
+    }
+
+    public interface IROIPopulator : IPopulator
+    {
+    }
+
+    interface IRTImagePopulator : IPopulator
+    {
+    }
+
+    public interface IStructureSetPopulator : IPopulator
+    {
     }
 
     public enum ObjectType

@@ -1,0 +1,7 @@
+namespace DM
+{
+    public class FrameOfReference : DataCommon, IFrameOfReference
+    {
+        public string FrameOfReferenceUID { get; set; }
+    }
+}

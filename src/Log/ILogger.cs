@@ -1,0 +1,9 @@
+namespace Log
+{
+    public interface ILogger
+    {
+        void Info(object _message);
+        void Warn(object _message);
+        void Error(object _message);
+    }
+}

@@ -1,0 +1,11 @@
+// Stand-in for fo-dicom's DicomUidType: the kind of a DicomUID, written for this project.
+namespace Dicom
+{
+    public enum DicomUidType
+    {
+        TransferSyntax,
+        SOPClass,
+        SOPInstance,
+        Unknown
+    }
+}
