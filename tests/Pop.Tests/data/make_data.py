@@ -215,3 +215,7 @@ if __name__ == "__main__":
     save(make_dose(DOSE_UNAL, SER_DOSE_UNAL, 32, "MULTI_PLAN", "CGY", [5, 7, 9], [PLAN, OTHER_PLAN], scaling=0.001), "extra/dose_unaligned.dcm")
     save(make_dose(DOSE_UNK, SER_DOSE_UNK, 33, "OTHER", "GY", [0], [], scaling=0.001), "extra/dose_unknown.dcm")
     save(make_brachy(), "extra/brachy.dcm")
+    bad = make_struct()
+    bad.SOPInstanceUID = R + "4.6"
+    bad.StructureSetROISequence[1].ROINumber = 1
+    save(bad, "bad/struct_duplicate_roi.dcm")
