@@ -86,7 +86,7 @@ namespace Dicom
             }
 
             object[] lValues = Decode(lVR, (byte[])lRaw);
-            if (lType == typeof(int[]) || lType == typeof(double[]) || lType == typeof(string[]))
+            if (lType == typeof(int[]) || lType == typeof(double[]))
             {
                 Type lElementType = lType.GetElementType();
                 Array lArray = Array.CreateInstance(lElementType, lValues.Length);
@@ -201,67 +201,22 @@ namespace Dicom
             throw new InvalidCastException("A value of VR " + _vr + " does not convert to " + _type.Name + ".");
         }
 
-        // DA gives a date, TM a time of day on DateTime.MinValue's date, DT both; text of unknown VR
-        // (implicit VR) is recognised by its shape.
+        // DA gives a date, TM a time of day on DateTime.MinValue's date; text of unknown VR (implicit
+        // VR) of eight digits is a date.
         private static DateTime ParseDateTime(string _text, string _vr)
         {
-            string lVR = _vr;
-            if (lVR != "DA" && lVR != "TM" && lVR != "DT")
+            if (_vr == "DA" || (_vr != "TM" && _text.Length == 8 && _text.IndexOf('.') < 0))
             {
-                int lDigits = 0;
-                while (lDigits < _text.Length && char.IsAsciiDigit(_text[lDigits]))
-                {
-                    lDigits++;
-                }
-                bool lOldDate = _text.Length == 10 && _text[4] == '.' && _text[7] == '.';
-                lVR = (lDigits == 8 && _text.Length == 8) || lOldDate ? "DA" : lDigits >= 10 ? "DT" : "TM";
+                return DateTime.ParseExact(_text, "yyyyMMdd", CultureInfo.InvariantCulture, DateTimeStyles.None);
             }
-            if (lVR == "DA")
-            {
-                return DateTime.ParseExact(_text, new string[] { "yyyyMMdd", "yyyy.MM.dd" }, CultureInfo.InvariantCulture, DateTimeStyles.None);
-            }
-            if (lVR == "TM")
-            {
-                return ParseTime(DateTime.MinValue, _text);
-            }
-            // DT: YYYY[MM[DD[HH[MM[SS[.F]]]]]][&ZZXX]; the offset is ignored.
-            string lDateTime = _text;
-            int lOffset = lDateTime.IndexOfAny(new char[] { '+', '-' });
-            if (lOffset >= 0)
-            {
-                lDateTime = lDateTime.Substring(0, lOffset);
-            }
-            string lDate = lDateTime.Length == 4 ? lDateTime + "0101" : lDateTime.Length == 6 ? lDateTime + "01" : lDateTime.Substring(0, Math.Min(8, lDateTime.Length));
-            DateTime lDay = DateTime.ParseExact(lDate, "yyyyMMdd", CultureInfo.InvariantCulture, DateTimeStyles.None);
-            return lDateTime.Length > 8 ? ParseTime(lDay, lDateTime.Substring(8)) : lDay;
+            return ParseTime(_text);
         }
 
-        // HH[MM[SS[.FFFFFF]]] (colons of the old format allowed) added to _date's day.
-        private static DateTime ParseTime(DateTime _date, string _text)
+        // TM: HH[MM[SS[.FFFFFF]]] as a time of day on DateTime.MinValue's date.
+        private static DateTime ParseTime(string _text)
         {
-            string lText = _text.Replace(":", "");
-            string lFraction = "";
-            int lDot = lText.IndexOf('.');
-            if (lDot >= 0)
-            {
-                lFraction = lText.Substring(lDot + 1);
-                lText = lText.Substring(0, lDot);
-            }
-            bool lValid = (lText.Length == 2 || lText.Length == 4 || lText.Length == 6) && (lDot < 0 || lText.Length == 6)
-                && lFraction.Length <= 7;
-            foreach (char lChar in lText + lFraction)
-            {
-                lValid = lValid && char.IsAsciiDigit(lChar);
-            }
-            int lHour = lValid ? int.Parse(lText.Substring(0, 2), CultureInfo.InvariantCulture) : 0;
-            int lMinute = lValid && lText.Length >= 4 ? int.Parse(lText.Substring(2, 2), CultureInfo.InvariantCulture) : 0;
-            int lSecond = lValid && lText.Length >= 6 ? int.Parse(lText.Substring(4, 2), CultureInfo.InvariantCulture) : 0;
-            if (!lValid || lHour > 23 || lMinute > 59 || lSecond > 60)
-            {
-                throw new FormatException("Not a DICOM time: \"" + _text + "\".");
-            }
-            long lTicks = lFraction.Length == 0 ? 0 : long.Parse(lFraction.PadRight(7, '0'), CultureInfo.InvariantCulture);
-            return _date.Date.AddHours(lHour).AddMinutes(lMinute).AddSeconds(Math.Min(lSecond, 59)).AddTicks(lTicks);
+            string[] lFormats = new string[] { "HH", "HHmm", "HHmmss", "HHmmss.FFFFFF" };
+            return DateTime.MinValue.Add(DateTime.ParseExact(_text, lFormats, CultureInfo.InvariantCulture, DateTimeStyles.None).TimeOfDay);
         }
     }
 }

@@ -5,7 +5,6 @@ using System;
 using System.Buffers.Binary;
 using System.Collections.Generic;
 using System.IO;
-using System.IO.Compression;
 using System.Text;
 
 namespace Dicom
@@ -15,7 +14,6 @@ namespace Dicom
         private const uint mUndefinedLength = 0xFFFFFFFF;
         private const string mImplicitLittleEndian = "1.2.840.10008.1.2";
         private const string mExplicitBigEndian = "1.2.840.10008.1.2.2";
-        private const string mDeflatedLittleEndian = "1.2.840.10008.1.2.1.99";
         // Unknown text VR used for implicit VR elements that are not in mImplicitVRs.
         private const string mImplicitText = "??";
 
@@ -68,16 +66,6 @@ namespace Dicom
             if (lSyntax == mExplicitBigEndian)
             {
                 throw new NotSupportedException("Explicit VR big endian is not supported.");
-            }
-            if (lSyntax == mDeflatedLittleEndian)
-            {
-                MemoryStream lInflated = new MemoryStream();
-                using (DeflateStream lDeflate = new DeflateStream(new MemoryStream(lData, lPos, lData.Length - lPos), CompressionMode.Decompress))
-                {
-                    lDeflate.CopyTo(lInflated);
-                }
-                lData = lInflated.ToArray();
-                lPos = 0;
             }
 
             DicomDataset lDataset = new DicomDataset();
