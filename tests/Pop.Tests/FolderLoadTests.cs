@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Linq;
 using DM;
 using MathNet.Spatial.Euclidean;
@@ -31,6 +32,7 @@ namespace Pop.Tests
             Assert.Same(patient, image.Patient);
             Assert.Same(series, image.Series);
             Assert.Contains(image, series.Objects);
+            Assert.Contains(image, patient.Objects);
             Assert.Same(mModel.Images[0].FOR, mModel.Images[1].FOR);
             Assert.Equal(TestData.Root + "1.2", image.FOR.FrameOfReferenceUID);
             Assert.Equal(new Point3D(-10, -20, -50), image.Position);
@@ -53,6 +55,10 @@ namespace Pop.Tests
             Assert.Equal(new DateTime(2024, 1, 4, 8, 0, 0), plan.ApprovalModule.ReviewDateTime);
             Assert.Equal(TestData.Root + "3.5", plan.StructureSetUID);
             Assert.Same(Assert.Single(mModel.StructureSets), plan.StructureSet);
+            string root = new FolderFiles(TestData.Sample).RootDirectory;
+            Assert.Same(plan, Assert.Single(mModel.GetSourceObjects(Path.Combine(root, "plan.dcm"))));
+            var source = Assert.Single(plan.DataSourceInfoInterface.Sources);
+            Assert.Equal(("file stream", root, "plan.dcm"), (source.SourceType, source.RootSource, source.RelativeSource));
             var setup = Assert.Single(plan.ApplicationSetups);
             Assert.Equal((1, "Setup1", "FLETCHER"), (setup.ApplicationSetupNumber, setup.ApplicationSetupName, setup.ApplicationSetupType));
 
