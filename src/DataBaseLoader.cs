@@ -95,8 +95,7 @@ namespace Pop
       using (DataBaseBL.GetNewReaderDataContext())
       {
         IEnumerable<DbObject> dataObjects = GetDbObjectsForObjectType(_type);
-        // The query is deferred, so ProcessDbObjects must enumerate it while this context is still
-        // open.
+        // The records are read inside GetDbObjectsForObjectType, while its own context is open.
         return (dataObjects != null) ? ProcessDbObjects(dataObjects) : PopulatorError.NoData;
       }
     }
@@ -149,7 +148,8 @@ namespace Pop
         {
           dataObjects = dataObjects.Concat(DataBaseBL.GetObjectsByModality(modality, dataContext));
         }
-        return dataObjects;
+        // The queries are deferred, so they are read here, before dataContext is disposed.
+        return dataObjects.ToList();
       }
     }
 

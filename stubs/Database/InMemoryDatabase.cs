@@ -96,25 +96,34 @@ namespace BLCommon
 
         public IEnumerable<DbObject> GetObjectsByModality(string _modality, rtmedes_dbEntities _context)
         {
-            return Select(row => row.Modality == _modality);
+            return Select(_context, row => row.Modality == _modality);
         }
 
         public IEnumerable<DbObject> GetObjectsForOtherModalities(List<string> _modalities, rtmedes_dbEntities _context)
         {
-            return Select(row => !_modalities.Contains(row.Modality));
+            return Select(_context, row => !_modalities.Contains(row.Modality));
         }
 
         public IEnumerable<DbObject> GetObjectsByObjectID(IEnumerable<long> _object_ids, rtmedes_dbEntities _context)
         {
-            return Select(row => _object_ids.Contains(row.ID));
+            return Select(_context, row => _object_ids.Contains(row.ID));
         }
 
-        private List<DbObject> Select(Func<DbObject, bool> _condition)
+        /// <summary>
+        /// As an entity query does, the rows are read when the result is enumerated, and only while
+        /// its context is open.
+        /// </summary>
+        private IEnumerable<DbObject> Select(rtmedes_dbEntities _context, Func<DbObject, bool> _condition)
         {
+            if (_context != null && _context.IsDisposed)
+                throw new ObjectDisposedException(nameof(rtmedes_dbEntities));
+            List<DbObject> rows;
             lock (mLock)
             {
-                return mObjects.Values.Where(_condition).ToList();
+                rows = mObjects.Values.Where(_condition).ToList();
             }
+            foreach (var row in rows)
+                yield return row;
         }
 
         private void RemoveFile(FilePath _path)
