@@ -173,9 +173,8 @@ namespace Pop {
         result.CompletenessStateInterface.CompletenessState = CompletenessStateType.Complete;
       }
 
-      var plan = result.Plans.FirstOrDefault();
-
-      if (plan != null) {
+      // Each referenced plan gets the dose; a multi-plan dose names several.
+      foreach (var plan in result.Plans.Where(referenced_plan => referenced_plan != null)) {
         // A beam dose is attached to its beam only when it names exactly one beam of exactly one
         // plan.
         if (result.DoseSummationType == SummationType.Beam && result.BeamNumbers.Count == 1 && result.Plans.Count == 1) {
@@ -193,9 +192,7 @@ namespace Pop {
 
           plan.AddDose(result);
 
-          foreach (var current_plan in result.Plans) {
-            this.DataModel.AddPlan(current_plan);
-          }
+          this.DataModel.AddPlan(plan);
         }
       }
 

@@ -72,8 +72,8 @@ namespace Pop.Tests
             Assert.Empty(multi.GridFrameOffsetVector);
             Assert.Equal(DoseUnits.Unknown, multi.Units);
             Assert.Equal(2, multi.Plans.Count);
-            Assert.Contains(multi, multi.GetPlan().Doses);
             Assert.All(multi.Plans, plan => Assert.Contains(plan, model.Plans));
+            Assert.Equal(2, multi.Plans.Count(plan => plan.Doses.Contains(multi)));
 
             // A dose of unknown summation with no plan gets a plan under a new UID.
             var unknown = model.Doses.Single(d => d.DoseSummationType == SummationType.Unknown);
