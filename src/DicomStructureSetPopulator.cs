@@ -51,11 +51,10 @@ namespace Pop
             }
 
             // if this data is already completely populated, we don't need to go through all this
-            if (structure_set.CompletenessStateInterface != null &&
-                structure_set.CompletenessStateInterface.CompletenessState != CompletenessStateType.COMPLETESTATE_POPULATED)
+            if (structure_set.CompletenessStateInterface?.CompletenessState != CompletenessStateType.COMPLETESTATE_POPULATED)
             {
-                // When the completeness interface is null this whole block is skipped, and only
-                // the contour step can run.
+                // A structure set without a completeness interface keeps no state, so it is filled
+                // on every call.
                 structure_set.RegisterSourceNotification();
 
                 structure_set.Modality = _dicom_object.Get<string>(TagType.Modality);

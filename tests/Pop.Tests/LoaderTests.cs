@@ -54,6 +54,17 @@ namespace Pop.Tests
         }
 
         [Fact]
+        public void AStructureSetWithoutCompletenessStateIsFilled()
+        {
+            var structure_set = new StructureSetWithoutState();
+            var dicom_object = new FODicomObjectFactory(false).CreateObject(new FileList(new[] { "struct.dcm" }, TestData.Sample).DataSources().Single());
+            new DicomPopulatorFactory().CreateDicomStructureSetPopulator(new DataModel(), new DataFactory(), new ObjectMap(null), new DicomPopulatorFactory())
+                .Process(dicom_object, structure_set);
+            Assert.Equal("Struct one", structure_set.Name);
+            Assert.Equal(2, structure_set.ROIs.Count);
+        }
+
+        [Fact]
         public void ProgressCountsEveryFileAndACancelledLoadReadsNone()
         {
             var action = new CountingAction();
@@ -94,6 +105,14 @@ namespace Pop.Tests
             informations.ProcessError(_error, _source);
             informations.ProcessError("not a populator error", _source);
             Assert.Equal(_expected == null ? new ErorrWarning[0] : new[] { _expected.Value }, warnings);
+        }
+
+        /// <summary>
+        /// A structure set that keeps no completeness state, as the interface allows.
+        /// </summary>
+        private class StructureSetWithoutState : StructureSet, IDataCommon
+        {
+            ICompletenessState IDataCommon.CompletenessStateInterface => null;
         }
 
         private class CountingAction : IAction
