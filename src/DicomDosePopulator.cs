@@ -159,7 +159,7 @@ namespace Pop {
       populator = this.PopulatorFactory.CreateDicomSeriesPopulator(this.DataModel, this.DataFactory, this.ObjectMap, this.PopulatorFactory);
 
       if (_object.Get<string>(TagType.SeriesInstanceUID, 0) != null) {
-        var series = populator.Process(_object, null) as ISeries;
+        var series = populator?.Process(_object, null) as ISeries;
 
         if (series != null) {
           result.Series = series;

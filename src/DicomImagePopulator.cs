@@ -123,7 +123,7 @@ namespace Pop
             if (str != null)
             {
                 IPopulator series_populator = PopulatorFactory.CreateDicomSeriesPopulator(DataModel, DataFactory, ObjectMap, PopulatorFactory);
-                var series = series_populator.Process(_object, null) as DM.ISeries;
+                var series = series_populator?.Process(_object, null) as DM.ISeries;
                 if (series != null)
                 {
                     ret_value.Series = series;

@@ -217,7 +217,7 @@ namespace Pop
       if (_object.Get<string>(TagType.SeriesInstanceUID, 0) != null)
       {
         IPopulator series_populator = PopulatorFactory.CreateDicomSeriesPopulator(DataModel, DataFactory, ObjectMap, PopulatorFactory);
-        ISeries series = series_populator.Process(_object, null) as ISeries;
+        ISeries series = series_populator?.Process(_object, null) as ISeries;
         if (series != null)
         {
           plan.Series = series;

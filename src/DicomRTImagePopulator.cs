@@ -75,7 +75,7 @@ namespace Pop
       if (_object.Get<string>(TagType.SeriesInstanceUID, 0) != null)
       {
         // May yield null, for example when the factory supplies no series populator.
-        DM.ISeries series = PopulatorFactory.CreateDicomSeriesPopulator(DataModel, DataFactory, ObjectMap, PopulatorFactory).Process(_object, null) as DM.ISeries;
+        DM.ISeries series = PopulatorFactory.CreateDicomSeriesPopulator(DataModel, DataFactory, ObjectMap, PopulatorFactory)?.Process(_object, null) as DM.ISeries;
         if (series != null)
         {
           rt_image.Series = series;

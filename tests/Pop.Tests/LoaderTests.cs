@@ -65,6 +65,16 @@ namespace Pop.Tests
         }
 
         [Fact]
+        public void AnImageIsFilledWhenTheFactoryGivesNoSeriesPopulator()
+        {
+            var dicom_object = new FODicomObjectFactory(false).CreateObject(new FileList(new[] { "ct1.dcm" }, TestData.Sample).DataSources().Single());
+            var image = (IImage)new DicomImagePopulator(new DataModel(), new DataFactory(), new ObjectMap(null), new DicomExtendedPopulatorFactory())
+                .Process(dicom_object, null);
+            Assert.Null(image.Series);
+            Assert.Equal(CompletenessStateType.FULL, image.CompletenessStateInterface.CompletenessState);
+        }
+
+        [Fact]
         public void ProgressCountsEveryFileAndACancelledLoadReadsNone()
         {
             var action = new CountingAction();
