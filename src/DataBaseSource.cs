@@ -9,7 +9,7 @@ namespace Pop
 {
   /// <summary>
   /// Exposes one database record as an XML string source; the file properties come from the
-  /// record's first file.
+  /// record's first file, and are empty for a record without files.
   /// </summary>
   public class DataBaseSource : IDataSource
   {
@@ -21,9 +21,9 @@ namespace Pop
       FileProperties = new DM.FileProperties
       {
         Path = new DM.FilePath(_source_root, _source_relative),
-        Size = _db_object.Files.First().Size.Value,
-        CheckSum = _db_object.Files.First().Checksum,
-        ModifiedAt = _db_object.Files.First().DateTime.Value,
+        Size = _db_object.Files.FirstOrDefault()?.Size.Value ?? 0,
+        CheckSum = _db_object.Files.FirstOrDefault()?.Checksum,
+        ModifiedAt = _db_object.Files.FirstOrDefault()?.DateTime.Value ?? default(DateTime),
       }; 
     }
 

@@ -131,6 +131,10 @@ namespace Pop.Tests
                 dicom_object.GetSequence(TagType.ReferencedRTPlanSequence).Select(item => item.Get<string>(TagType.ReferencedSOPInstanceUID)));
             Assert.False(dicom_object.GetDicomReferencedSOP_UID(TagType.ReferencedRTPlanSequence, out _, out _));
             Assert.Empty(dicom_object.GetSequence(TagType.BeamSequence));
+
+            // A record without files still gives a source.
+            var without_file = new DataBaseSourceList(new[] { new DbObject { ID = 8, Data = row.Data } }).DataSources().Single();
+            Assert.Equal("1.2.3", ((IDicomObject)new XmlDicomObjectFactory().CreateObject(without_file)).UID);
         }
 
         [Fact]
