@@ -1,6 +1,7 @@
 using System;
 using System.Globalization;
 using System.IO;
+using System.Linq;
 using System.Text;
 using System.Text.RegularExpressions;
 using System.Xml;
@@ -147,9 +148,13 @@ namespace Pop
             {
                 return XmlDicomCommon.TagToStr(_val as TagType);
             }
-            // Any other value type throws, so Get<T> with such a type falls into its catch block
-            // and returns default.
-            throw new Exception(string.Format("Unable to cast value {0} to string", typeof(T)));
+            // Any other value is written as invariant text, the values of an array joined by a
+            // backslash as in DICOM, so Get<T> still returns what it read.
+            if (_val is System.Collections.IEnumerable values)
+            {
+                return string.Join("\\", values.Cast<object>().Select(value => Convert.ToString(value, CultureInfo.InvariantCulture)));
+            }
+            return Convert.ToString(_val, CultureInfo.InvariantCulture);
         }
         private string CleanInvalidXmlChars(string text)
         {

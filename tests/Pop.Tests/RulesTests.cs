@@ -132,6 +132,10 @@ namespace Pop.Tests
             Assert.False(dicom_object.GetDicomReferencedSOP_UID(TagType.ReferencedRTPlanSequence, out _, out _));
             Assert.Empty(dicom_object.GetSequence(TagType.BeamSequence));
 
+            // With a recorder attached, values of other types are still returned.
+            var recorded = (IDicomObject)new FODicomObjectFactory(true).CreateObject(new FileList(new[] { "struct.dcm" }, TestData.Sample).DataSources().Single());
+            Assert.Equal(new[] { 255, 0, 0 }, recorded.GetSequence(TagType.ROIContourSequence)[0].Get<int[]>(TagType.ROIDisplayColor));
+
             // A record without files still gives a source.
             var without_file = new DataBaseSourceList(new[] { new DbObject { ID = 8, Data = row.Data } }).DataSources().Single();
             Assert.Equal("1.2.3", ((IDicomObject)new XmlDicomObjectFactory().CreateObject(without_file)).UID);
