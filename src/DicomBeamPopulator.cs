@@ -192,9 +192,10 @@ namespace Pop {
         return BeamTechniqueType.VMATConstantDoseRate;
       }
 
-      // Only leaf motion, no gantry motion, is classed as IMS.
+      // Only leaf motion, no gantry motion, is classed as IMS; with no motion at all the beam is
+      // Static, whatever the number of control points.
       if (!gantry_moves_between_mu && !gantry_moves_within_mu) {
-        return BeamTechniqueType.IMS;
+        return leaves_move_within_mu || leaves_move_between_mu ? BeamTechniqueType.IMS : BeamTechniqueType.Static;
       }
       return BeamTechniqueType.DynamicWithGantryMovementWithinMU;
     }

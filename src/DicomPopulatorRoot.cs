@@ -178,9 +178,13 @@ namespace Pop
         || new_file_properties.Size != _file_properties.Value.Size
         || new_file_properties.ModifiedAt.CompareTo(_file_properties.Value.ModifiedAt) != 0)
       {
-        IObject iobject = _object_factory.CreateObject(data_source);
-        // The stream is disposed straight after parsing, before population.
-        data_source.Stream?.Dispose();
+        IObject iobject;
+        // The stream is disposed straight after parsing, before population, even when parsing
+        // throws.
+        using (data_source.Stream)
+        {
+          iobject = _object_factory.CreateObject(data_source);
+        }
 
         IDataCommon data_object = null;
         IDicomObject dicom_object = iobject as IDicomObject;

@@ -160,7 +160,8 @@ namespace Pop
         {
             // Strips characters that are not allowed in XML 1.0, so a string read from a file
             // cannot make the record invalid.
-            string re = @"[^\x09\x0A\x0D\x20-\uD7FF\uE000-\uFFFD\u10000-\u10FFFF]";
+            // Characters above U+FFFF are kept as whole surrogate pairs; a lone surrogate is stripped.
+            string re = @"[^\x09\x0A\x0D\x20-\uD7FF\uE000-\uFFFD\uD800-\uDFFF]|[\uD800-\uDBFF](?![\uDC00-\uDFFF])|(?<![\uD800-\uDBFF])[\uDC00-\uDFFF]";
             return Regex.Replace(text, re, "");
         }
     }

@@ -39,12 +39,10 @@ namespace Pop
         public void AddPath(string _root, string _path)
         {
             ConcurrentBag<string> lBag = null;
-            // The indexer assignment means a concurrent add for a new root may replace another
-            // thread's fresh bag.
+            // GetOrAdd keeps the bag of whichever thread adds a new root first, so no path is lost.
             if(!mParsedFiles.TryGetValue(_root, out lBag))
             {
-                lBag = new ConcurrentBag<string>();
-                mParsedFiles[_root] = lBag;
+                lBag = mParsedFiles.GetOrAdd(_root, new ConcurrentBag<string>());
             }
             lBag.Add(_path);
         }
