@@ -326,9 +326,10 @@ namespace Pop
         }
       }
 
-      if (_object_to_populate?.CompletenessStateInterface != null)
+      if (_object_to_populate != null)
       {
-        if (_object_to_populate?.CompletenessStateInterface.CompletenessState != CompletenessStateType.defined)
+        // An object without a completeness interface keeps no state, so it is populated each time.
+        if (_object_to_populate.CompletenessStateInterface?.CompletenessState != CompletenessStateType.defined)
         {
           switch (_dicom_object.Type)
           {
