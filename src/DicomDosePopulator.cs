@@ -76,7 +76,7 @@ namespace Pop {
 
       string summation_type = _object.Get<string>(TagType.DoseSummationType, 0);
 
-      result.DoseSummationType = this.SumationTypeConverter(summation_type);
+      result.DoseSummationType = this.SummationTypeConverter(summation_type);
 
       result.CreationDateTime = PopUsuals.DateTimeFromDicomObject(_object, TagType.InstanceCreationDate, TagType.InstanceCreationTime);
 
@@ -222,12 +222,12 @@ namespace Pop {
       }
     }
 
-    private SummationType SumationTypeConverter(string _sumation_type) {
-      if (_sumation_type == null) {
+    private SummationType SummationTypeConverter(string _summation_type) {
+      if (_summation_type == null) {
         return SummationType.Undefined;
       }
 
-      switch (_sumation_type) {
+      switch (_summation_type) {
         case "PLAN":
           return SummationType.Plan;
 
@@ -276,12 +276,12 @@ namespace Pop {
       }
     }
 
-    private void ProcessReferencedRTPlanSequence(IDose _dose, SummationType _sumation_type, IDicomObject _object) {
+    private void ProcessReferencedRTPlanSequence(IDose _dose, SummationType _summation_type, IDicomObject _object) {
       List<IDicomObject> referenced_rt_plan_sequence = _object.GetSequence(TagType.ReferencedRTPlanSequence);
 
       // Most summation types link plans only when exactly one plan is referenced. Multi-plan takes
       // all the references.
-      switch (_sumation_type) {
+      switch (_summation_type) {
         case SummationType.Plan:
           if (referenced_rt_plan_sequence.Count == 1) {
             this.ApplyPlans(referenced_rt_plan_sequence, _dose);
@@ -297,7 +297,7 @@ namespace Pop {
         case SummationType.ControlPoint:
           if (referenced_rt_plan_sequence.Count == 1) {
             this.ApplyPlans(referenced_rt_plan_sequence, _dose);
-            this.ProcesReferencedFractionGroupSequence(_dose, _sumation_type, referenced_rt_plan_sequence[0]);
+            this.ProcessReferencedFractionGroupSequence(_dose, _summation_type, referenced_rt_plan_sequence[0]);
           }
           break;
 
@@ -353,7 +353,7 @@ namespace Pop {
       return null;
     }
 
-    private void ProcesReferencedFractionGroupSequence(IDose _dose, SummationType _sumation_type, IDicomObject _object) {
+    private void ProcessReferencedFractionGroupSequence(IDose _dose, SummationType _summation_type, IDicomObject _object) {
       List<IDicomObject> referenced_Fraction_Group_Sequence = _object.GetSequence(TagType.ReferencedFractionGroupSequence);
 
       // The fraction group number and beam numbers are read only when exactly one fraction group
@@ -367,14 +367,14 @@ namespace Pop {
 
       _dose.FractionGroupNumber = referenced_Fraction_Group_Number;
 
-      if (_sumation_type == SummationType.Brachy || _sumation_type == SummationType.BrachySession) {
+      if (_summation_type == SummationType.Brachy || _summation_type == SummationType.BrachySession) {
         this.ReferencedBrachyApplicationSetupSequence(_dose, subObject);
       } else {
-        this.ProcesReferencedBeamSequence(_dose, subObject);
+        this.ProcessReferencedBeamSequence(_dose, subObject);
       }
     }
 
-    private void ProcesReferencedBeamSequence(IDose _dose, IDicomObject _object) {
+    private void ProcessReferencedBeamSequence(IDose _dose, IDicomObject _object) {
       List<IDicomObject> referenced_beam_sequence = _object.GetSequence(TagType.ReferencedBeamSequence);
       List<int> applied_beam_numbers = new List<int>();
 
