@@ -35,11 +35,11 @@ namespace Pop
       if (!_object.Contains(TagType.ApprovalStatus))
         return null;
 
-      DM.IApprovalModule appovalModule = DataFactory.CreateApprovalModule();
-      appovalModule.ApprovalStatus = String2DicomApprovalStatusConverter(_object.Get<string>(TagType.ApprovalStatus, 0));
-      appovalModule.ReviewDateTime = PopUsuals.DateTimeFromDicomObject(_object, TagType.ReviewDate, TagType.ReviewTime);
-      appovalModule.ReviewerName = _object.Get<string>(TagType.ReviewerName, 0);
-      return appovalModule;
+      DM.IApprovalModule approvalModule = DataFactory.CreateApprovalModule();
+      approvalModule.ApprovalStatus = String2DicomApprovalStatusConverter(_object.Get<string>(TagType.ApprovalStatus, 0));
+      approvalModule.ReviewDateTime = PopUsuals.DateTimeFromDicomObject(_object, TagType.ReviewDate, TagType.ReviewTime);
+      approvalModule.ReviewerName = _object.Get<string>(TagType.ReviewerName, 0);
+      return approvalModule;
     }
 
     #endregion

@@ -324,16 +324,16 @@ namespace Pop {
           return false;
         }
 
-        IReadOnlyList<double> prve_leaf_positions = prev_limiting_device_position.LeafJawPositions;
+        IReadOnlyList<double> prev_leaf_positions = prev_limiting_device_position.LeafJawPositions;
         IReadOnlyList<double> current_leaf_positions = current_limiting_device_position.LeafJawPositions;
 
-        if (prve_leaf_positions.Count != current_leaf_positions.Count) {
+        if (prev_leaf_positions.Count != current_leaf_positions.Count) {
           return false;
         }
 
         int index = 0;
 
-        foreach (var leaf_position in prve_leaf_positions) {
+        foreach (var leaf_position in prev_leaf_positions) {
           if (leaf_position != current_leaf_positions[index]) {
             return false;
           }
