@@ -138,9 +138,9 @@ namespace Pop
                 // to use when populating the contours on the structures
                 var series_list = new List<ISeries>();
                 var img_map_list = new List<Tuple<string, IImage>>();
-                foreach (var plan in refFoRList)
+                foreach (var referenced_frame_of_reference in refFoRList)
                 {
-                    var studyList = plan.GetSequence(TagType.RTReferencedStudySequence);
+                    var studyList = referenced_frame_of_reference.GetSequence(TagType.RTReferencedStudySequence);
                     foreach (var study in studyList)
                     {
                         var seriesList = study.GetSequence(TagType.RTReferencedSeriesSequence);
@@ -157,8 +157,8 @@ namespace Pop
                             }
 
                             IImage img_reference = null;
-                            var IRRWseq = refSeries.GetSequence(TagType.ContourImageSequence);
-                            foreach (var contourImage in IRRWseq)
+                            var contour_image_sequence = refSeries.GetSequence(TagType.ContourImageSequence);
+                            foreach (var contourImage in contour_image_sequence)
                             {
                                 var instanceUID = contourImage.Get<string>(TagType.ReferencedSOPInstanceUID);
                                 if (instanceUID != null)
@@ -173,7 +173,7 @@ namespace Pop
                     }
                 }
 
-                // Have to add the Referenced Series & Images after looping over the ContourImageSeqeunce.
+                // Have to add the Referenced Series & Images after looping over the ContourImageSequence.
                 // Couldn't figure a way to get the source data in Dicom object directly. 
                 // was getting 2008 HEADER, corrupt value for sequence item.
                 structure_set.ApplyReferencedSeries(series_list);
@@ -191,7 +191,7 @@ namespace Pop
             // If the contours have not been populated then seek to populate them
             if (!structure_set.ContoursInitialized)
             {
-                // Iterate over the ROIContours storing them on the associated StructrueSet ROI
+                // Iterate over the ROIContours storing them on the associated StructureSet ROI
                 var populator = PopulatorFactory.CreateDicomContourPopulator(DataFactory);
 
                 // With no contour populator, ContoursInitialized stays false and a later call
