@@ -46,8 +46,8 @@ namespace Pop
             if (_object.Contains(TagType.ImageType))
             {
                 // Be careful always filter non null or empty strings !!!
-                string panel = _object.Get<string>(TagType.ImageType, 2,string.Empty);
-                if (NotProcessedTypes.Contains(panel))
+                string image_type = _object.Get<string>(TagType.ImageType, 2,string.Empty);
+                if (NotProcessedTypes.Contains(image_type))
                 {
                     return null;
                 }
@@ -76,10 +76,10 @@ namespace Pop
             // Patient is dereferenced right away, so the patient populator must return a patient
             // for every image that reaches this point.
             ret_value.Patient.AddObject(ret_value);
-            double row = _object.Get<double>(TagType.ImagePositionPatient, 0);
-            double col = _object.Get<double>(TagType.ImagePositionPatient, 1);
-            double d1_m = _object.Get<double>(TagType.ImagePositionPatient, 2);
-            ret_value.Position = new Point3D(row, col, d1_m);
+            double position_x = _object.Get<double>(TagType.ImagePositionPatient, 0);
+            double position_y = _object.Get<double>(TagType.ImagePositionPatient, 1);
+            double position_z = _object.Get<double>(TagType.ImagePositionPatient, 2);
+            ret_value.Position = new Point3D(position_x, position_y, position_z);
             if(_object.Contains(TagType.ImageOrientationPatient))
             {
                 double x = _object.Get<double>(TagType.ImageOrientationPatient, 0);
@@ -117,10 +117,10 @@ namespace Pop
             DM.IFrameOfReference lFor = this.ObjectMap.GetFORReference(frame_reference_id, DataFactory);
             lFor.FrameOfReferenceUID = frame_reference_id;
             ret_value.FOR = lFor;
-            string str = _object.Get<string>(TagType.SeriesInstanceUID, 0);
+            string series_uid = _object.Get<string>(TagType.SeriesInstanceUID, 0);
             // A series is attached only when the object carries a series UID and the series
             // populator gives back a series.
-            if (str != null)
+            if (series_uid != null)
             {
                 IPopulator series_populator = PopulatorFactory.CreateDicomSeriesPopulator(DataModel, DataFactory, ObjectMap, PopulatorFactory);
                 var series = series_populator?.Process(_object, null) as DM.ISeries;
