@@ -17,8 +17,7 @@ namespace Pop
 
     public IPopulator CreateDicomPlanPopulator(IDataModel _data_model, IDataFactory _data_factory, IObjectMap _object_map, IDicomPopulatorFactory _populator_factory)
     {
-      IPopulator plan_populator = new DicomPlanPopulator(_data_model, _data_factory, _object_map, _populator_factory);
-      return plan_populator;
+      return new DicomPlanPopulator(_data_model, _data_factory, _object_map, _populator_factory);
     }
 
     /// <summary>
@@ -26,8 +25,7 @@ namespace Pop
     /// </summary>
     public IStructureSetPopulator CreateDicomStructureSetPopulator(IDataModel _data_model, IDataFactory _data_factory, IObjectMap _object_map, IDicomPopulatorFactory _populator_factory)
     {
-      IStructureSetPopulator structure_set_populator = new DicomStructureSetPopulator(_data_model, _data_factory, _object_map, _populator_factory);
-      return structure_set_populator;
+      return new DicomStructureSetPopulator(_data_model, _data_factory, _object_map, _populator_factory);
     }
 
     /// <summary>
@@ -35,32 +33,27 @@ namespace Pop
     /// </summary>
     public IPopulator CreateDicomBeamPopulator(IPlan _plan, IDataFactory _data_factory, IObjectMap _object_map, IDicomPopulatorFactory _populator_factory)
     {
-      IPopulator beam_populator = new DicomBeamPopulator(_plan, _data_factory, _object_map, _populator_factory);
-      return beam_populator;
+      return new DicomBeamPopulator(_plan, _data_factory, _object_map, _populator_factory);
     }
 
     public IImagePopulator CreateDicomImagePopulator(IDataModel _data_model, IDataFactory _data_factory, IObjectMap _object_map, IDicomPopulatorFactory _populator_factory)
     {
-      IImagePopulator image_populator = new DicomImagePopulator(_data_model, _data_factory, _object_map, _populator_factory);
-      return image_populator;
+      return new DicomImagePopulator(_data_model, _data_factory, _object_map, _populator_factory);
     }
 
     public IPopulator CreateDicomPatientPopulator(IDataModel _data_model, IDataFactory _data_factory)
     {
-      IPopulator patient_populator = new DicomPatientPopulator(_data_model, _data_factory);
-      return patient_populator;
+      return new DicomPatientPopulator(_data_model, _data_factory);
     }
 
     public IPopulator CreateDicomSeriesPopulator(IDataModel _data_model, IDataFactory _data_factory, IObjectMap _object_map, IDicomPopulatorFactory _populator_factory)
     {
-      IPopulator series_populator = new DicomSeriesPopulator(_data_model, _data_factory, _object_map, _populator_factory);
-      return series_populator;
+      return new DicomSeriesPopulator(_data_model, _data_factory, _object_map, _populator_factory);
     }
 
     public IPopulator CreateDicomDosePopulator(IDataModel _data_model, IDataFactory _data_factory, IObjectMap _object_map, IDicomPopulatorFactory _populator_factory)
     {
-      IPopulator dose_populator = new DicomDosePopulator(_data_model, _data_factory, _object_map, _populator_factory);
-      return dose_populator;
+      return new DicomDosePopulator(_data_model, _data_factory, _object_map, _populator_factory);
     }
 
     /// <summary>
@@ -68,14 +61,12 @@ namespace Pop
     /// </summary>
     public IPopulator CreateDicomControlPointPopulator(IBeam _beam, IDataFactory _data_factory, IDicomPopulatorFactory _populator_factory)
     {
-      IPopulator control_point_populator = new DicomControlPointPopulator(_beam, _data_factory, _populator_factory);
-      return control_point_populator;
+      return new DicomControlPointPopulator(_beam, _data_factory, _populator_factory);
     }
 
     public IPopulator CreateDicomBeamLimitingDevicePopulator(IDataFactory _data_factory)
     {
-      IPopulator beam_limiting_device_populator = new DicomBeamLimitingDevicePopulator(_data_factory);
-      return beam_limiting_device_populator;
+      return new DicomBeamLimitingDevicePopulator(_data_factory);
     }
 
     /// <summary>
@@ -83,20 +74,17 @@ namespace Pop
     /// </summary>
     public IPopulator CreateDicomBeamLimitingDevicePositionPopulator(IReadOnlyDictionary<RTBeamLimitingDeviceType, IBeamLimitingDevice> _beam_limiting_devices, IDataFactory _data_factory)
     {
-      IPopulator beam_limiting_device_position_populator = new DicomBeamLimitingDevicePositionPopulator(_beam_limiting_devices, _data_factory);
-      return beam_limiting_device_position_populator;
+      return new DicomBeamLimitingDevicePositionPopulator(_beam_limiting_devices, _data_factory);
     }
 
     public IPopulator CreateDicomApplicationSetupPopulator(IPlan _plan, IDataFactory _data_factory, IObjectMap _object_map, IDicomPopulatorFactory _populator_factory)
     {
-      IPopulator series_populator = new DicomApplicationSetupPopulator(_plan, _data_factory, _object_map, _populator_factory);
-      return series_populator;
+      return new DicomApplicationSetupPopulator(_plan, _data_factory, _object_map, _populator_factory);
     }
 
     public IPopulator CreateDicomROIPopulator(IDataFactory _data_factory, IObjectMap _object_map)
     {
-      IPopulator roi_populator = new DicomROIPopulator(_data_factory, _object_map);
-      return roi_populator;
+      return new DicomROIPopulator(_data_factory, _object_map);
     }
 
     /// <summary>
@@ -109,20 +97,17 @@ namespace Pop
 
     public IPopulator CreateDicomRTImagePopulator(IDataModel _data_model, IDataFactory _data_factory, IObjectMap _object_map, IDicomPopulatorFactory _populator_factory)
     {
-      IPopulator rt_image_populator = new DicomRTImagePopulator(_data_model, _data_factory, _object_map, _populator_factory);
-      return rt_image_populator;
+      return new DicomRTImagePopulator(_data_model, _data_factory, _object_map, _populator_factory);
     }
 
     public IPopulator CreateDicomApprovalModulePopulator(IDataFactory _data_factory)
     {
-      IPopulator approval_module_populator = new DicomApprovalModulePopulator(_data_factory);
-      return approval_module_populator;
+      return new DicomApprovalModulePopulator(_data_factory);
     }
 
     public IPopulator CreateDicomROIObservationPopulator(IDataFactory _data_factory)
     {
-      IPopulator roi_observation_populator = new DicomROIObservationPopulator(_data_factory);
-      return roi_observation_populator;
+      return new DicomROIObservationPopulator(_data_factory);
     }
   }
 }
