@@ -65,7 +65,7 @@ namespace Pop
     /// Processes a data object
     /// </summary>
     /// <param name="_object">The data object</param>
-    /// <param name="_object_to_populate">op bject to populate</param>
+    /// <param name="_object_to_populate">object to populate</param>
     /// <returns>class containing populated values</returns>
     public object Process(IObject _object, object _object_to_populate)
     {
@@ -182,7 +182,7 @@ namespace Pop
     /// Processes a data object
     /// </summary>
     /// <param name="_object">The data object</param>
-    /// <param name="_object_to_populate">op bject to populate</param>
+    /// <param name="_object_to_populate">object to populate</param>
     /// <returns>class containing populated values</returns>
     private object Process(IDicomObject _object, object _object_to_populate)
     {
@@ -288,9 +288,9 @@ namespace Pop
       string for_uid = _object.Get<string>(TagType.FrameOfReferenceUID, 0);
       // The frame-of-reference object is shared per UID through the object map. A missing UID is
       // passed to GetFORReference as null.
-      IFrameOfReference fb = ObjectMap.GetFORReference(for_uid, DataFactory);
-      fb.FrameOfReferenceUID = for_uid;
-      plan.FOR = fb;
+      IFrameOfReference frame_of_reference = ObjectMap.GetFORReference(for_uid, DataFactory);
+      frame_of_reference.FrameOfReferenceUID = for_uid;
+      plan.FOR = frame_of_reference;
 
       IPopulator approval_populator = PopulatorFactory.CreateDicomApprovalModulePopulator(DataFactory);
       plan.ApprovalModule = approval_populator.Process(_object, null) as IApprovalModule;

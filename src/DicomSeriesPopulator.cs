@@ -60,9 +60,9 @@ namespace Pop
             }
             if (_dicom_object.Contains(TagType.FrameOfReferenceUID))
             {
-                string val = _dicom_object.Get<string>(TagType.FrameOfReferenceUID, 0);
-                DM.IFrameOfReference lFor = this.ObjectMap.GetFORReference(val, DataFactory);
-                lFor.FrameOfReferenceUID = val;
+                string frame_of_reference_uid = _dicom_object.Get<string>(TagType.FrameOfReferenceUID, 0);
+                DM.IFrameOfReference lFor = this.ObjectMap.GetFORReference(frame_of_reference_uid, DataFactory);
+                lFor.FrameOfReferenceUID = frame_of_reference_uid;
                 ret_value.FOR = lFor;
             }
             ret_value.SeriesDateTime = PopUsuals.DateTimeFromDicomObject(_dicom_object, TagType.SeriesDate, TagType.SeriesTime);
