@@ -66,11 +66,9 @@ namespace Pop
                 ret_value.FOR = lFor;
             }
             ret_value.SeriesDateTime = PopUsuals.DateTimeFromDicomObject(_dicom_object, TagType.SeriesDate, TagType.SeriesTime);
-            // The non-short-circuit & evaluates both sides, but CompletenessStateInterface is
-            // dereferenced only when both are true.
-            if (ret_value.CompletenessStateInterface != null & valid_object)
+            if (ret_value.CompletenessStateInterface != null && valid_object)
             {
-                if (ret_value?.CompletenessStateInterface.CompletenessState != DM.CompletenessStateType.FULL)
+                if (ret_value.CompletenessStateInterface.CompletenessState != DM.CompletenessStateType.FULL)
                 {
                     ret_value.CompletenessStateInterface.CompletenessState = DM.CompletenessStateType.FULL;
                 }
