@@ -51,11 +51,11 @@ namespace Pop
       {
         // Cancellation stops scheduling of new files. Files already running finish, and no
         // cancellation exception is raised.
-        Parallel.ForEach(_data_sources, new ParallelOptions() { MaxDegreeOfParallelism = _threads }, (data_source, LoopState) =>
+        Parallel.ForEach(_data_sources, new ParallelOptions() { MaxDegreeOfParallelism = _threads }, (data_source, loop_state) =>
                  {
                    if (_cancellation_token.IsCancellationRequested)
                    {
-                     LoopState.Stop();
+                     loop_state.Stop();
                      return;
                    }
 

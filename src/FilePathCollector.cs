@@ -13,14 +13,14 @@ namespace Pop
     {
         private ConcurrentDictionary<string, ConcurrentBag<string>> mParsedFiles = new ConcurrentDictionary<string, ConcurrentBag<string>>();
         private IReadOnlyDictionary<string, ConcurrentBag<string>> mReadOnlyParsedFiles;
-        public FilePathCollector(IEnumerable<string> _RootPathsList)
+        public FilePathCollector(IEnumerable<string> _root_paths)
         {
             // The read-only view wraps the live dictionary, so roots added later through AddPath
             // appear in it too.
             mReadOnlyParsedFiles = new ReadOnlyDictionary<string, ConcurrentBag<string>>(mParsedFiles);
-            if (_RootPathsList != null)
+            if (_root_paths != null)
             {
-                foreach (string str in _RootPathsList)
+                foreach (string str in _root_paths)
                 {
                     if (!mParsedFiles.ContainsKey(str))
                     {

@@ -86,7 +86,7 @@ namespace Pop
         /// </summary>
         T Get<T>(TagType _tag, T _defaultValue);
 
-        T Get<T>(TagType _tag, int n, T _defaultValue);
+        T Get<T>(TagType _tag, int _n, T _defaultValue);
 
         /// <summary>
         /// Returns all the data element items within a DICOM sequence.  Items within the

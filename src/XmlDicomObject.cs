@@ -14,11 +14,11 @@ namespace Pop
     {
         private ObjectType mObjectType = ObjectType.UNINITIALIZED;
 
-        public XmlDicomObject(XmlDocument _XmlDocument, IDataSource _data_source, long? _object_id)
+        public XmlDicomObject(XmlDocument _xml_document, IDataSource _data_source, long? _object_id)
         {
             FilePath = _data_source.FileProperties.Path;
             SourceType = _data_source.SourceType;
-            XmlDocument = _XmlDocument;
+            XmlDocument = _xml_document;
             BaseNode = XmlDocument.DocumentElement;
             // Reads the SOP instance UID right after BaseNode is set, because Get needs BaseNode
             // to find the element.
@@ -29,10 +29,10 @@ namespace Pop
         /// <summary>
         /// Builds a sequence item, so FilePath, SourceType and ObjectID stay unset.
         /// </summary>
-        public XmlDicomObject(XmlDocument _XmlDocument, XmlNode _BaseNode)
+        public XmlDicomObject(XmlDocument _xml_document, XmlNode _base_node)
         {
-            XmlDocument = _XmlDocument;
-            BaseNode = _BaseNode;
+            XmlDocument = _xml_document;
+            BaseNode = _base_node;
             UID = Get<string>(TagType.SOPInstanceUID);
         }
 
@@ -95,11 +95,11 @@ namespace Pop
             return Get<T>(_tag, _n, default(T));
         }
 
-        public T Get<T>(TagType _tag, int n, T _defaultValue)
+        public T Get<T>(TagType _tag, int _n, T _defaultValue)
         {
             // Matches both tag and value index, so a missing index returns the default rather than
             // another value.
-            string xPath = $"E[@t='{XmlDicomCommon.TagToStr(_tag)}' and @i='{n}']";
+            string xPath = $"E[@t='{XmlDicomCommon.TagToStr(_tag)}' and @i='{_n}']";
             var node = BaseNode?.SelectSingleNode(xPath);
             return ConvertNode<T>(node, _defaultValue);
         }
