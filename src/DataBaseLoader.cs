@@ -35,7 +35,7 @@ namespace Pop
       DataModel.LoadingStart();
       // With no database the progress maximum grows by zero and only the start, finish and event
       // steps run.
-      int numberOfObjects = DataBaseBL != null ? (int)DataBaseBL?.GetObjectCount() : 0;
+      int numberOfObjects = DataBaseBL != null ? (int)DataBaseBL.GetObjectCount() : 0;
       Action?.IncreaseMaxBy(numberOfObjects);
       if (DataBaseBL != null)
       {

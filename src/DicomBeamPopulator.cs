@@ -100,7 +100,7 @@ namespace Pop {
 
         // Example: weights 0, 0.5, 0.5 give a meterset change at index 1 but not at index 2.
         if (current_cp.CumulativeMetersetWeight != null) {
-          if ((double)(current_cp.CumulativeMetersetWeight) != previous_cum_mu) {
+          if (current_cp.CumulativeMetersetWeight != previous_cum_mu) {
             previous_cum_mu = (double)current_cp.CumulativeMetersetWeight;
             start_or_end_mu = true;
           }
@@ -109,7 +109,7 @@ namespace Pop {
         // A null angle cancels gantry motion for this step even when the direction says the gantry
         // rotates.
         if (current_cp.GantryAngle != null) {
-          if ((double)(current_cp.GantryAngle) != previous_gantry_angle) {
+          if (current_cp.GantryAngle != previous_gantry_angle) {
             previous_gantry_angle = (double)current_cp.GantryAngle;
             gantry_moves_now = true;
           }
@@ -146,7 +146,7 @@ namespace Pop {
         bool start_or_end_mu = false;
 
         if (current_cp.CumulativeMetersetWeight != null) {
-          if ((double)(current_cp.CumulativeMetersetWeight) != previous_cum_mu) {
+          if (current_cp.CumulativeMetersetWeight != previous_cum_mu) {
             previous_cum_mu = (double)current_cp.CumulativeMetersetWeight;
             start_or_end_mu = true;
           }

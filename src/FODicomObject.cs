@@ -146,7 +146,7 @@ namespace Pop
             if (lSequence != null)
             {
                 // Each item gets its own recorder node, matching the item order in the XML.
-                lSeq = new List<IDicomObject>((int)lSequence.Items.Count());
+                lSeq = new List<IDicomObject>(lSequence.Items.Count);
                 foreach (DicomDataset item in lSequence)
                 {
                     IDicomTagRecorder lNewRecorder = TagRecorder?.GetSequenceTagRecorder(_tag);

@@ -15,7 +15,7 @@ namespace Pop
             {
                 return null;
             }
-            var doc = CreateDocument(_source?.XmlString);
+            var doc = CreateDocument(_source.XmlString);
             return CreateXmlDicomObject(doc, _source, _source.ObjectID);
         }
         private XmlDocument CreateDocument(string _xml_string)
