@@ -164,8 +164,7 @@ namespace Pop
       DicomPopulatorRoot populatorRoot = new DicomPopulatorRoot(DataModel, dataFactory , populatorFactory, ObjectMap,DataBaseBL, null);
       // At least two workers even on a single-core machine.
       int parallelism = Math.Max(Environment.ProcessorCount, 2);
-      PopulatorError error = populatorRoot.ProcessParallel(dataSourceList.DataSources(), null, objectFactory, parallelism, Action, CancellationToken);
-      return error;
+      return populatorRoot.ProcessParallel(dataSourceList.DataSources(), null, objectFactory, parallelism, Action, CancellationToken);
     }
     #endregion
 

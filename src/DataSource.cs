@@ -24,8 +24,7 @@ namespace Pop
         // again.
         if (mStream == null)
         {
-          var source = FileProperties;
-          Stream = CreateStream(source.Path.FullPath());
+          Stream = CreateStream(FileProperties.Path.FullPath());
         }
 
         return mStream;

@@ -123,7 +123,6 @@ namespace Pop {
 
       result.Units = this.DoseUnitsConverter(_object.Get<string>(TagType.DoseUnits, 0));
       int number_frames = _object.Get<int>(TagType.NumberOfFrames, 0);
-      _object.Contains(TagType.GridFrameOffsetVector);
 
       // Offsets are read only when the frame pointer names the grid frame offset vector. One value
       // is read per frame, so NumberOfFrames sets how many are read.
@@ -139,8 +138,7 @@ namespace Pop {
 
         // The cast expects non-null values. A null list would yield null and fail here.
         foreach (double? frame in this.GetGridFrameOffset(grid_frame_offset_vector, result.Position, result.OrientationRow, result.OrientationColumn)) {
-          double value = (double)frame;
-          applied_grid_frame_offset.Add(value);
+          applied_grid_frame_offset.Add((double)frame);
         }
 
         result.ApplyGridFrameOffsetVector(applied_grid_frame_offset);

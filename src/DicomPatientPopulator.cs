@@ -53,8 +53,7 @@ namespace Pop
       // Birth date is set only when the patient is created. Later files never overwrite it.
       if (patient_new)
       {
-        DateTime? date_time = PopUsuals.DateTimeFromDicomObject(_dicom_object, TagType.PatientBirthDate, TagType.PatientBirthTime);
-        patient.BirthDateTime = date_time;
+        patient.BirthDateTime = PopUsuals.DateTimeFromDicomObject(_dicom_object, TagType.PatientBirthDate, TagType.PatientBirthTime);
       }
 
       return patient;

@@ -32,7 +32,6 @@ namespace Pop
                 return;
             }
             string tag = XmlDicomCommon.TagToStr(_tag);
-            XmlElement element = null;
             string query;
             if (_n != null)
             {
@@ -48,14 +47,10 @@ namespace Pop
             {
                 return;
             }
-            if (element == null)
-            {
-                element = XmlDocument.CreateElement("E");
-            }
+            XmlElement element = XmlDocument.CreateElement("E");
             if (_val != null)
             {
-                string str = ValueToStr(_val);
-                element.SetAttribute("v", str);
+                element.SetAttribute("v", ValueToStr(_val));
             }
             if (_n != null)
             {
@@ -80,8 +75,7 @@ namespace Pop
             Stream lStream = GetRecordStream();
             lStream.Position = 0;
             var lReader = new StreamReader(lStream);
-            string lStr = lReader.ReadToEnd();
-            return lStr;
+            return lReader.ReadToEnd();
         }
         /// <summary>
         /// Output is UTF-16 without indentation; the caller must rewind the stream before reading

@@ -76,9 +76,8 @@ namespace Pop
             }
             foreach (FileProperties prop in _files.FilesProperties)
             {
-                FileProperties short_prop = prop;
-                IDataSource src = new DataSource("file stream", short_prop);
-                _file_collector?.AddPath(short_prop.Path.Root, short_prop.Path.Relative);
+                IDataSource src = new DataSource("file stream", prop);
+                _file_collector?.AddPath(prop.Path.Root, prop.Path.Relative);
                 yield return src;
             }
         }

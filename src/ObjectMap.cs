@@ -74,11 +74,9 @@ namespace Pop
             // Series are keyed by patient as well as UID, so the same series UID under two patient
             // objects gives two series objects.
             var pair = new Tuple<IPatient,string>(_patient, _uid);
-            var series = GetObjectReference(pair,
+            return GetObjectReference(pair,
                             ObjectType.SERIES,
                             _classFactory.CreateSeries);
-
-            return series;
         }
 
         public IFrameOfReference GetFORReference(string _uid, IDataFactory _classFactory)
@@ -93,10 +91,9 @@ namespace Pop
             // Beam numbers are only unique within a plan, so the plan is part of the key.
             var pair = new Tuple<IPlan, int>(_plan, _beamNumber);
 
-            var beam = GetObjectReference(pair,
+            return GetObjectReference(pair,
                             ObjectType.BEAM,
                             _classFactory.CreateBeam);
-            return beam;
         }
 
         public IApplicationSetup GetApplicationSetupReference(IPlan _plan, int _application_setup_number, IDataFactory _classFactory)

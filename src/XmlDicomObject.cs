@@ -141,8 +141,7 @@ namespace Pop
             {
                 // Each child node becomes its own object rooted at that node, so its tags are read
                 // relative to the item.
-                IDicomObject temp = new XmlDicomObject(XmlDocument, sequenceNode?.ChildNodes[i]);
-                seq.Add(temp);
+                seq.Add(new XmlDicomObject(XmlDocument, sequenceNode.ChildNodes[i]));
             }
 
             return seq;
