@@ -31,12 +31,12 @@ namespace Pop
 
     private object Process(IDicomObject _object, object _object_to_populate)
     {
-      string objID = _object.UID;
+      string uid = _object.UID;
       DM.IRTImage rt_image = _object_to_populate as DM.IRTImage;
 
       if (rt_image == null)
       {
-        rt_image = ObjectMap.GetRTImageReference(objID, DataFactory);
+        rt_image = ObjectMap.GetRTImageReference(uid, DataFactory);
       }
       // An image already marked complete is returned untouched, so a duplicate source does not
       // fill it twice.

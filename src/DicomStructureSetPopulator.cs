@@ -71,9 +71,9 @@ namespace Pop
 
                 // Populate the series instance tag
                 populator = PopulatorFactory.CreateDicomSeriesPopulator(DataModel, DataFactory, ObjectMap, PopulatorFactory);
-                var id = _dicom_object.Get<string>(TagType.SeriesInstanceUID);
+                var series_uid = _dicom_object.Get<string>(TagType.SeriesInstanceUID);
                 // A series is only populated when the object carries a series UID.
-                if (id != null)
+                if (series_uid != null)
                 {
                     var series = populator?.Process(_dicom_object, null) as ISeries;
                     if (series != null)
@@ -146,12 +146,12 @@ namespace Pop
                         var seriesList = study.GetSequence(TagType.RTReferencedSeriesSequence);
                         foreach (var refSeries in seriesList)
                         {
-                            id = refSeries.Get<string>(TagType.SeriesInstanceUID);
+                            series_uid = refSeries.Get<string>(TagType.SeriesInstanceUID);
                             // Without a patient the series key cannot be formed, so referenced
                             // series are skipped; images are still collected.
                             if (structure_set.Patient != null)
                             {
-                                var series = ObjectMap.GetSeriesReference(structure_set.Patient, id, DataFactory);
+                                var series = ObjectMap.GetSeriesReference(structure_set.Patient, series_uid, DataFactory);
                                 series_list.Add(series);
                                 DataModel.AddSeries(series);
                             }
