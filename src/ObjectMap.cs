@@ -133,7 +133,7 @@ namespace Pop
         // first Dicom object is used to create the object once, then the remaining
         // dicom objects will try to find that object already existing in the map.  This
         // avoids the need to write any special populator to handle creating the instance
-        // of the object._create_object
+        // of the object.
         private T GetObjectReference<T>(
             object _uid,
             ObjectType _type,
@@ -180,7 +180,7 @@ namespace Pop
                 mObjectMapLock.EnterWriteLock();
                 try
                 {
-                    // Try again inside the write lock becuase it is possible that between coming out of the read lock
+                    // Try again inside the write lock because it is possible that between coming out of the read lock
                     // and entering the write lock, another thread has grabbed the lock and added an instance of this
                     // type(_create_object)
                     object_map_ref = GetDataReference(_uid, _type);

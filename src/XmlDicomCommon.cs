@@ -5,7 +5,7 @@ using System.Linq;
 namespace Pop
 {
     /// <summary>
-    /// Performs operations that are common to objects in both the TagDicomObject and the XmlDicomObject
+    /// Performs operations that are common to objects in both the FODicomObject and the XmlDicomObject
     /// classes
     /// </summary>
     public class XmlDicomCommon

@@ -8,7 +8,7 @@ using DM;
 namespace Pop
 {
     /// <summary>
-    /// IDicomObject implementation that readsDICOM information from an XML source. 
+    /// IDicomObject implementation that reads DICOM information from an XML source. 
     /// </summary>
     class XmlDicomObject : IDicomObject
     {
