@@ -96,11 +96,11 @@ namespace Pop
         // result, and anything else gives unknown_error.
         if (expc is AggregateException)
         {
-          foreach (var expc2 in (expc as AggregateException).InnerExceptions)
+          foreach (var inner_exception in (expc as AggregateException).InnerExceptions)
           {
-            if (expc2 is SqlException)
+            if (inner_exception is SqlException)
             {
-              error_code = ProcessSqlException(expc2 as SqlException);
+              error_code = ProcessSqlException(inner_exception as SqlException);
             }
           }
         }

@@ -20,11 +20,11 @@ namespace Pop
             mReadOnlyParsedFiles = new ReadOnlyDictionary<string, ConcurrentBag<string>>(mParsedFiles);
             if (_root_paths != null)
             {
-                foreach (string str in _root_paths)
+                foreach (string root in _root_paths)
                 {
-                    if (!mParsedFiles.ContainsKey(str))
+                    if (!mParsedFiles.ContainsKey(root))
                     {
-                        mParsedFiles[str] = new ConcurrentBag<string>();
+                        mParsedFiles[root] = new ConcurrentBag<string>();
                     }
                 }
             }

@@ -31,9 +31,9 @@ namespace Pop
             {
                 doc.LoadXml(_xml_string);
             }
-            catch(XmlException _e)
+            catch(XmlException e)
             {
-                LogManager.GetLogger().Error(_e);
+                LogManager.GetLogger().Error(e);
                 return null;
             }
             return doc;
