@@ -3,8 +3,6 @@ namespace Dicom
 {
     public enum DicomUidType
     {
-        TransferSyntax,
-        SOPClass,
         SOPInstance,
         Unknown
     }
